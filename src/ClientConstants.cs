@@ -1,0 +1,6 @@
+namespace Watcher247Client.Shared;
+
+public static class ClientConstants
+{
+    public const string WindowsServiceName = "Watcher247ClientService";
+}
