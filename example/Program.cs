@@ -40,6 +40,7 @@ try
     Console.WriteLine($"save settings: device name '{settings.DeviceName}'");
 
     var drive = new DriveInfo(LocalDeviceStore.GetConfigDirectory());
+    GC.Collect();
     var memory = GC.GetGCMemoryInfo();
     using var http = new HttpClient();
     var heartbeat = await api.SendHeartbeatAsync(new HeartbeatRequest

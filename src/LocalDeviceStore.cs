@@ -62,10 +62,6 @@ public static class LocalDeviceStore
         var tempPath = path + ".tmp";
         var json = JsonSerializer.Serialize(config, JsonOptions);
         File.WriteAllText(tempPath, json);
-        if (File.Exists(path))
-        {
-            File.Delete(path);
-        }
-        File.Move(tempPath, path);
+        File.Move(tempPath, path, overwrite: true);
     }
 }
